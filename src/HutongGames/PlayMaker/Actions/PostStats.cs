@@ -27,11 +27,13 @@ namespace HutongGames.PlayMaker.Actions
 
 
         /// <summary>
-        /// Stats are uploaded only at difficulty 2 and above. The app ID, the stored-stats callback
-        /// and the status text are set up only in that branch.
+        /// Stats are uploaded only at difficulty 2 and above: each such entry arms one store. The
+        /// app ID and the stored-stats callback are set up only in that branch.
         /// </summary>
         public override void OnEnter()
         {
+            txt = statusText.Value.GetComponent<Text>();
+            _storeStats = gameDifficulty.Value >= 2;
             if (gameDifficulty.Value >= 2)
             {
                 if (!global::SteamManager.Initialized) return;
@@ -39,7 +41,6 @@ namespace HutongGames.PlayMaker.Actions
                 // The callback is held in a field so it stays registered until the store result
                 // arrives in OnUserStatsStored.
                 _userStatsStored = Callback<UserStatsStored_t>.Create(OnUserStatsStored);
-                txt = statusText.Value.GetComponent<Text>();
             }
             else
             {//Easy game mode; send a final message, but don't store stats.
@@ -50,9 +51,8 @@ namespace HutongGames.PlayMaker.Actions
 
 
         /// <summary>
-        /// Finish runs after the first update, so StoreStats is tried once each time the state is
-        /// entered. _storeStats stays true until one StoreStats call returns true, and nothing sets
-        /// it back to true.
+        /// Finish runs after the first update, so StoreStats is tried at most once each time the
+        /// state is entered, and only where OnEnter armed _storeStats.
         /// </summary>
         public override void OnUpdate()
         {
