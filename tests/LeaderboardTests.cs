@@ -26,7 +26,7 @@ public class LeaderboardTests
         return Enumerable.Range(0, content.transform.childCount).Select(i => Scene.RowText(content.transform.GetChild(i))).ToArray();
     }
 
-    private static LeaderboardManager Action()
+    internal static LeaderboardManager Action()
     {
         GameObject content = new GameObject("Content");
         content.AddComponent<RectTransform>();

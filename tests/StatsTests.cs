@@ -124,8 +124,10 @@ public class StatsTests
 
         LeaderBoardManagerNative board = new GameObject("LeaderBoard").AddComponent<LeaderBoardManagerNative>();
         board.statusText = Scene.WithText("Status");
-        Scene.Run(3);
+        LeaderboardManager action = LeaderboardTests.Action();
+        Scene.Enter(action, 3);
         Assert.Equal("Easy mode: will not upload score to leaderboard.", Scene.TextOf(board.statusText));
+        Assert.Equal("Easy mode: will not upload score to leaderboard.", Scene.TextOf(action.statusText.Value));
         Assert.DoesNotContain("OnFindLeaderboard", Scene.Log);
     }
 

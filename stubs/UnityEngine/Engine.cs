@@ -60,6 +60,7 @@ namespace UnityEngine
         internal static void Register(MonoBehaviour behaviour)
         {
             behaviours.Add(behaviour);
+            behaviour.started = false;
             behaviour.Call("Awake");
             behaviour.Call("OnEnable");
         }
