@@ -20,14 +20,14 @@ namespace Steamworks
 
         public static bool GetStat(string pchName, out float pData)
         {
-            ServerState.Stat stat = State?.stats.Find(s => s.name == pchName);
+            ServerState.Stat stat = FindStat(pchName);
             pData = stat?.value ?? 0;
             return stat != null;
         }
 
         public static bool SetStat(string pchName, float fData)
         {
-            ServerState.Stat stat = State?.stats.Find(s => s.name == pchName);
+            ServerState.Stat stat = FindStat(pchName);
             if (stat != null)
                 stat.value = fData;
             return stat != null;
@@ -90,6 +90,11 @@ namespace Steamworks
             if (achievement == null)
                 return "";
             return pchKey == "name" ? achievement.displayName : pchKey == "desc" ? achievement.description : "";
+        }
+
+        private static ServerState.Stat FindStat(string name)
+        {
+            return State?.stats.Find(s => s.name == name);
         }
 
         private static ServerState.Achievement FindAchievement(string name)
@@ -193,12 +198,12 @@ namespace Steamworks
         private static SteamAPICall_t Download(SteamLeaderboard_t handle, IEnumerable<LeaderboardEntry_t> entries)
         {
             ulong entriesHandle = SteamAPI.NewHandle();
-            State.downloads[entriesHandle] = entries.ToArray();
+            LeaderboardEntry_t[] downloaded = State.downloads[entriesHandle] = entries.ToArray();
             return SteamAPI.Answer(new LeaderboardScoresDownloaded_t
             {
                 m_hSteamLeaderboard = handle,
                 m_hSteamLeaderboardEntries = new SteamLeaderboardEntries_t { m_SteamLeaderboardEntries = entriesHandle },
-                m_cEntryCount = State.downloads[entriesHandle].Length
+                m_cEntryCount = downloaded.Length
             });
         }
     }
