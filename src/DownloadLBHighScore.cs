@@ -23,7 +23,8 @@ public class DownloadLBHighScore : MonoBehaviour {
     private LeaderboardEntry_t UserLBEntry;
     /// <summary>
     /// The stages run in order: find the leaderboard, download this player's score, then apply the
-    /// entry. The find is requested every frame until OnFindLeaderboard succeeds.
+    /// entry. The flag is cleared as the find is sent, so one find waits for its answer at a time;
+    /// OnFindLeaderboard sets it again when the lookup fails.
     /// </summary>
     private bool b_shouldConnectToLeaderboard = true;
     private bool b_shouldDownloadScore = false;
@@ -46,11 +47,11 @@ public class DownloadLBHighScore : MonoBehaviour {
         if (!SteamManager.Initialized)
             return;
 
-        //Try to connect to the leaderboard. If we can't, the connection bool remains
-        //true and we carry on. This way, if it's called when we don't have a Steam connection,
+        //Try to connect to the leaderboard. If we can't, OnFindLeaderboard sets the connection
+        //bool again and we carry on. This way, if it's called when we don't have a Steam connection,
         //it fails discreetly.
         if (b_shouldConnectToLeaderboard)
-        { FindLeaderboard("High Score"); }
+        { b_shouldConnectToLeaderboard = false; FindLeaderboard("High Score"); }
 
         // DownloadScores returns false until a leaderboard handle is set. In that case the flag
         // stays set and the download is tried again next frame.

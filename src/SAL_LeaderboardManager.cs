@@ -49,17 +49,18 @@ public class SAL_LeaderboardManager : MonoBehaviour {
             //Upload conditions
             if (shouldConnectToLeaderboard)
             {
-                // The flag is not cleared here, so a new lookup is issued every frame until
-                // OnFindLeaderboard succeeds.
+                // The flag is cleared as the lookup is sent, so one lookup waits for its answer at
+                // a time. OnFindLeaderboard sets it again if the lookup fails.
+                shouldConnectToLeaderboard = false;
                 FindLeaderboard("High Score");
             }
 
             if (shouldUploadScore)
             {
-                // The flag stays set until OnUploadScore succeeds. While no leaderboard handle
-                // exists, UploadScore returns false without a request, so uploads wait for the
-                // lookup.
-                UploadScore(2002);
+                // The flag is cleared once an upload is sent; OnUploadScore sets it again if the
+                // upload fails. While no leaderboard handle exists, UploadScore returns false
+                // without a request, so the flag stays set and uploads wait for the lookup.
+                shouldUploadScore = !UploadScore(2002);
             }
 
             //Download conditions
