@@ -76,7 +76,7 @@ public class StatsTests
     }
 
     [Theory]
-    [InlineData(99, new string[0])]
+    [InlineData(99, new[] { "SAL_ACH_001" })]
     [InlineData(100, new[] { "SAL_ACH_001", "SAL_ACH_002" })]
     [InlineData(250, new[] { "SAL_ACH_001", "SAL_ACH_002", "SAL_ACH_003" })]
     public void KillCount_UnlocksAndStoresTheAchievementsItReaches(int kills, string[] unlocked)

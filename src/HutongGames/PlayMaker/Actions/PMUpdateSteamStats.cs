@@ -180,8 +180,9 @@ SAL_ACH_010,
                 {
                     case Achievements.SAL_ACH_001:
                     // Thresholds are inclusive. For example, a count of 250 unlocks every kill
-                    // achievement whose threshold is 250 or lower in the same pass.
-                    if(totalEnemiesCount.Value>=100){
+                    // achievement whose threshold is 250 or lower in the same pass. The first game
+                    // counts whatever its kills, so its threshold is 0.
+                    if(totalEnemiesCount.Value>=0){
 						unlockAchievement(achievement);
 						break;
 					} break;
