@@ -22,7 +22,7 @@ public class LoadDataFromSteamCloud : PausableFSMStateAction
     
     /// <summary>
     /// Only Steam builds load from the cloud; other builds finish at once. While Steam is not
-    /// initialized this returns without Finish, so the state stays on this action.
+    /// initialized the cloud file is passed over and the local file is loaded.
     /// </summary>
     public override void _OnEnter()
     {
@@ -31,17 +31,18 @@ public class LoadDataFromSteamCloud : PausableFSMStateAction
             Finish();
             return;
         }
-        if (!SteamManager.Initialized)
-            return;
-
         //check that we have a file in the Steam Cloud directory; if there is one, overwrite the local file 
         //with the steam file.
         bool newLocalSaveFileCreated = false;
+        SavedData sd;
         // When the cloud load reports that it created a new local save, that data is written to
         // the save path first, so the disk read below picks it up.
-        SavedData sd = Serialisation.LoadDataFromSteamCloud(SteamManager.SteamCloudSaveFilePath, out newLocalSaveFileCreated);
-        if (newLocalSaveFileCreated)
-            Serialisation.SaveDataToDisk(sd, GameState.SaveGameFilePath, false);
+        if (SteamManager.Initialized)
+        {
+            sd = Serialisation.LoadDataFromSteamCloud(SteamManager.SteamCloudSaveFilePath, out newLocalSaveFileCreated);
+            if (newLocalSaveFileCreated)
+                Serialisation.SaveDataToDisk(sd, GameState.SaveGameFilePath, false);
+        }
         
         //get the current progress from the local file.
         sd = Serialisation.LoadDataFromDisk(GameState.SaveGameFilePath);

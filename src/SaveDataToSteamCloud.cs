@@ -29,18 +29,14 @@ public class SaveDataToSteamCloud : PausableFSMStateAction
             return;
         }
 
-        // Without an initialized Steam, the action returns without Finish and stays in this state.
-        if (!SteamManager.Initialized)
-            return;
-
-
         SavedData sd = GameState.getCurrentSavedData();
         sd.setProgress(LevelProgress.Value);
         sd.setScoreAbsolute(Score.Value);
         // The local file is written before the cloud file, so a failed cloud write still leaves
         // the progress on disk. The failure is only logged, and the action still finishes.
+        // Without an initialized Steam only the local file is written.
         Serialisation.SaveDataToDisk(sd, GameState.SaveGameFilePath, false);
-        if (!Serialisation.SaveDataToSteamCloud(sd, SteamManager.SteamCloudSaveFilePath, false))
+        if (SteamManager.Initialized && !Serialisation.SaveDataToSteamCloud(sd, SteamManager.SteamCloudSaveFilePath, false))
             Debug.Log("SteamCloud write failed..");
         
         Finish();

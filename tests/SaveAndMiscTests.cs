@@ -124,8 +124,12 @@ public class SaveAndMiscTests
         Assert.Equal(900, Scene.BestScore);
         Assert.DoesNotContain("Received stats", Scene.Log);
         Assert.DoesNotContain("reset!", Scene.Log);
-        Assert.False(load.Finished || save.Finished);
-        Assert.False(File.Exists(GameState.SaveGameFilePath));
+        // The save and load states still finish: only the local file is written and read.
+        Assert.True(load.Finished && save.Finished);
+        Assert.Equal((4, 700), Read(GameState.SaveGameFilePath));
+        Assert.False(File.Exists(SteamManager.SteamCloudSaveFilePath));
+        Scene.Enter(load);
+        Assert.Equal((4, 700), (load.LevelProgress.Value, load.Score.Value));
     }
 
     [Fact]
