@@ -220,7 +220,7 @@ public class LeaderBoardManagerNative : MonoBehaviour
             GameObject LeaderBoardRow_instance;
 
             //get leaderboard row instance
-            if (SteamFriends.GetFriendPersonaName(ent.m_steamIDUser) == SteamFriends.GetPersonaName())  //steam name matches our own
+            if (ent.m_steamIDUser.m_SteamID == SteamUser.GetSteamID().m_SteamID)  //steam ID matches our own
             {
                 LeaderBoardRow_instance = GameObject.Instantiate(LeaderBoardRow_highlight);
 

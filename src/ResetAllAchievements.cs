@@ -58,6 +58,7 @@ public class ResetAllAchievements : MonoBehaviour
         if (GameState.GetBuildConfig() != GameState.eBuildConfig.STEAM)
             return;
 
+        if (!SteamManager.Initialized) return;
 
         if (ach != null) {
             SteamUserStats.ClearAchievement(ach);
