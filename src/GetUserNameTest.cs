@@ -17,8 +17,7 @@ public class GetUserNameTest : MonoBehaviour
         // Logs the Steam persona name every frame while Steam is initialized.
         if (SteamManager.Initialized)
         {
-            string d = Steamworks.SteamFriends.GetPersonaName();
-            Debug.Log(d);
+            Debug.Log(Steamworks.SteamFriends.GetPersonaName());
         }
     }//end Update()
 }//end class GetUserNameTest
