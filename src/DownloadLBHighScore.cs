@@ -112,7 +112,7 @@ public class DownloadLBHighScore : MonoBehaviour {
     public bool DownloadScores()
     {
         // A zero handle means no leaderboard has been found yet.
-        if (m_CurrentLeaderboard.m_SteamLeaderboard == (ulong)0)
+        if (m_CurrentLeaderboard.m_SteamLeaderboard == 0)
         {
             Debug.Log("DownloadScore() failed.");//No leaderboard has been found; need to find it/connect to it.
             return false;

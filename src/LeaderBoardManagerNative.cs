@@ -226,7 +226,7 @@ public class LeaderBoardManagerNative : MonoBehaviour
 
 
                 //setup the pinned entry
-                LeaderBoardRow_Pinned.transform.Find("Position").gameObject.GetComponent<Text>().text = ent.m_nGlobalRank.ToString(); ;
+                LeaderBoardRow_Pinned.transform.Find("Position").gameObject.GetComponent<Text>().text = ent.m_nGlobalRank.ToString();
                 LeaderBoardRow_Pinned.transform.Find("Name").gameObject.GetComponent<Text>().text = SteamFriends.GetFriendPersonaName(ent.m_steamIDUser);
                 LeaderBoardRow_Pinned.transform.Find("Score").gameObject.GetComponent<Text>().text = ent.m_nScore.ToString();
             }

@@ -36,7 +36,7 @@ namespace HutongGames.PlayMaker.Actions
             _storeStats = gameDifficulty.Value >= 2;
             if (gameDifficulty.Value >= 2)
             {
-                if (!global::SteamManager.Initialized) return;
+                if (!SteamManager.Initialized) return;
                 _gameID = new CGameID(SteamUtils.GetAppID());
                 // The callback is held in a field so it stays registered until the store result
                 // arrives in OnUserStatsStored.
@@ -56,7 +56,7 @@ namespace HutongGames.PlayMaker.Actions
         /// </summary>
         public override void OnUpdate()
         {
-            if (!global::SteamManager.Initialized)
+            if (!SteamManager.Initialized)
             {
                 Finish();
                 return;
@@ -78,7 +78,7 @@ namespace HutongGames.PlayMaker.Actions
         //-----------------------------------------------------------------------------------------------------------
         private void OnUserStatsReceived(UserStatsReceived_t callback)
         {
-            if (!global::SteamManager.Initialized) return;
+            if (!SteamManager.Initialized) return;
             if (((CGameID)callback.m_nGameID) == _gameID)
             {
                 if (callback.m_eResult == EResult.k_EResultOK)
